@@ -10,11 +10,8 @@ using System.Threading.Tasks;
 using System.Web;
 using System.Web.Http;
 using DataContext;
-using DataContext.Helper;
 using DataContext.Model.common;
 using LEDContext;
-using LEDContext.Helper;
-using LEDContext.Model;
 using FacebookLeadAdsWebhooks.Controllers;
 using Newtonsoft.Json;
 
@@ -485,7 +482,7 @@ namespace FacebookLeadAdsWebhooks.Controller
         /// <returns></returns>
         [HttpPost]
         [AcceptVerbs("POST")]
-        public async Task<HttpResponseMessage> TCLeads(DataContext.Model.common.TripCarafterVM jdLead)
+        public async Task<HttpResponseMessage> TCLeads(TripCarafterVM jdLead)
         {
             try
             {

@@ -40,6 +40,36 @@ namespace FacebookLeadAdsWebhooks.Model
         public Value Value { get; set; }
     }
     /// <summary>
+    /// One entry of a leadgen webhook: the page it concerns, when, and its changes.
+    /// </summary>
+    public class Entry
+    {
+        [JsonProperty("id")]
+        public string Id { get; set; }
+        [JsonProperty("time")]
+        public long Time { get; set; }
+        [JsonProperty("changes")]
+        public List<Change> Changes { get; set; }
+    }
+    /// <summary>
+    /// The value of a leadgen change: the new lead's id and the ids of its page, form and ad.
+    /// </summary>
+    public class Value
+    {
+        [JsonProperty("leadgen_id")]
+        public string LeadgenId { get; set; }
+        [JsonProperty("page_id")]
+        public string PageId { get; set; }
+        [JsonProperty("form_id")]
+        public string FormId { get; set; }
+        [JsonProperty("adgroup_id")]
+        public string AdgroupId { get; set; }
+        [JsonProperty("ad_id")]
+        public string AdId { get; set; }
+        [JsonProperty("created_time")]
+        public long CreatedTime { get; set; }
+    }
+    /// <summary>
     /// Lead form metadata, including the URL from which its leads can be exported as CSV.
     /// </summary>
     public class LeadFormData
