@@ -9,6 +9,7 @@ port=${PORT:-8080}
 run=$(mktemp -d)
 pids=()
 trap 'kill "${pids[@]}" 2>/dev/null || true; wait || true; rm -rf "$run"' EXIT
+trap 'exit 130' INT TERM
 
 dotnet build "$app" -nologo -v q
 
