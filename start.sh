@@ -12,6 +12,10 @@ trap 'kill "${pids[@]}" 2>/dev/null || true; wait || true; rm -rf "$run"' EXIT
 trap 'exit 130' INT TERM
 
 dotnet build "$app" -nologo -v q
+dotnet build "$root/stubs" -nologo -v q
+
+dotnet "$root/stubs/bin/Stubs.dll" 14330 &
+pids+=($!)
 
 cd "$app"
 fastcgi-mono-server4 /applications=/:"$app" /socket=tcp:127.0.0.1:9000 &
