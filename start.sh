@@ -14,7 +14,7 @@ trap 'exit 130' INT TERM
 dotnet build "$app" -nologo -v q
 dotnet build "$root/stubs" -nologo -v q
 
-dotnet "$root/stubs/bin/Stubs.dll" 14330 &
+dotnet "$root/stubs/bin/Stubs.dll" 14330 18080 &
 pids+=($!)
 
 cd "$app"

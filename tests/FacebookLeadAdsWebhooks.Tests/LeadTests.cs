@@ -1,10 +1,8 @@
 using System.Data.SqlClient;
 using System.Net;
 using System.Net.Http;
-using System.Text;
 using System.Threading.Tasks;
 using FacebookLeadAdsWebhooks.Controller;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -17,19 +15,10 @@ namespace FacebookLeadAdsWebhooks.Tests
 
         public LeadTests(StandIns standIns) { this.standIns = standIns; }
 
-        private static async Task<HttpResponseMessage> Post(string url, object body = null)
-        {
-            using (var client = Api.Client())
-            {
-                var content = new StringContent(body == null ? "" : JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
-                return await client.PostAsync(url, content);
-            }
-        }
-
         [Fact]
         public async Task SaveLeadsStoresTheLeadWithItsComments()
         {
-            var response = await Post("api/Webhooks/SaveLeads?FullName=Asha&Email=asha@example.com&PhoneNo=981&Ocassion=Honeymoon&MaritalStatus=Married&City=Pune&LastName=Rao");
+            var response = await Api.Post("api/Webhooks/SaveLeads?FullName=Asha&Email=asha@example.com&PhoneNo=981&Ocassion=Honeymoon&MaritalStatus=Married&City=Pune&LastName=Rao");
 
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
             var row = standIns.Stored("USP_C_Query_Create_Facebook", "DB1", "FirstName", "Asha");
@@ -43,7 +32,7 @@ namespace FacebookLeadAdsWebhooks.Tests
         [InlineData("SaveFbLeadsLog", "USP_C_Query_Create_JD", "DB3")]
         public async Task FormLeadsAreStoredWithFormAndRequirement(string action, string procedure, string database)
         {
-            var response = await Post("api/Webhooks/" + action, new { FirstName = action, Phone = "77", ClientId = 901, FormName = "Goa", Requirements = "2 nights", DepatureDate = "2027-01-15T00:00:00" });
+            var response = await Api.Post("api/Webhooks/" + action, new { FirstName = action, Phone = "77", ClientId = 901, FormName = "Goa", Requirements = "2 nights", DepatureDate = "2027-01-15T00:00:00" });
 
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
             var row = standIns.Stored(procedure, database, "FirstName", action);
@@ -55,8 +44,8 @@ namespace FacebookLeadAdsWebhooks.Tests
         [Fact]
         public async Task WebsiteLeadsAreMappedOntoTheQuery()
         {
-            await Post("api/Webhooks/SaveFbLeadsWP", new { YourName = "Meena", YourNumber = "911", YourEmail = "meena@example.com", Person = "3", YourDestination = "Bali" });
-            var response = await Post("api/Webhooks/SaveFbLeadsWP", new { YourName = "Nobody", Person = "" });
+            await Api.Post("api/Webhooks/SaveFbLeadsWP", new { YourName = "Meena", YourNumber = "911", YourEmail = "meena@example.com", Person = "3", YourDestination = "Bali" });
+            var response = await Api.Post("api/Webhooks/SaveFbLeadsWP", new { YourName = "Nobody", Person = "" });
 
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
             var row = standIns.Stored("USP_C_Query_Create_Facebook", "DB1", "FirstName", "Meena");
@@ -74,7 +63,7 @@ namespace FacebookLeadAdsWebhooks.Tests
         [InlineData("PCrmLeads", null)]
         public async Task PartnerLeadsAreStoredWithTheirSource(string action, string source)
         {
-            var response = await Post("api/Webhooks/" + action, new { name = action, mobile = "88", leadid = "L1", leadtype = "hot", city = "Delhi", company = "KCo", ClientId = 321 });
+            var response = await Api.Post("api/Webhooks/" + action, new { name = action, mobile = "88", leadid = "L1", leadtype = "hot", city = "Delhi", company = "KCo", ClientId = 321 });
 
             Assert.Equal("Success", await response.Content.ReadAsStringAsync());
             var row = standIns.Stored("USP_C_Query_Create_JD", "DB3", "FirstName", action);
@@ -86,7 +75,7 @@ namespace FacebookLeadAdsWebhooks.Tests
         [Fact]
         public async Task TravelSiteLeadsGoToTheirClient()
         {
-            var response = await Post("api/Webhooks/TCLeads", new { lead_id = 88, firstname = "Tia", phone = "5", adults = 2, minors = 1, leaving_from = "Mumbai", going_to = "Leh", trip_budget = "50000" });
+            var response = await Api.Post("api/Webhooks/TCLeads", new { lead_id = 88, firstname = "Tia", phone = "5", adults = 2, minors = 1, leaving_from = "Mumbai", going_to = "Leh", trip_budget = "50000" });
 
             Assert.Equal("Success", await response.Content.ReadAsStringAsync());
             var row = standIns.Stored("USP_C_Query_Create_JD", "DB3", "FirstName", "Tia");
@@ -116,7 +105,7 @@ namespace FacebookLeadAdsWebhooks.Tests
         [Fact]
         public async Task DemoRequestsAreStoredForTheDemoClient()
         {
-            var response = await Post("api/Webhooks/SaveScheduleDemo?formId=f1&Requirements=crm&fullName=Dev&Email=dev@example.com&Phone=44&CompanyName=DevCo&Source=Facebook&City=Jaipur");
+            var response = await Api.Post("api/Webhooks/SaveScheduleDemo?formId=f1&Requirements=crm&fullName=Dev&Email=dev@example.com&Phone=44&CompanyName=DevCo&Source=Facebook&City=Jaipur");
 
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
             var row = standIns.Stored("USP_C_Query_Create_DemoFacebook", "DB2", "FirstName", "Dev");
@@ -167,7 +156,7 @@ namespace FacebookLeadAdsWebhooks.Tests
             SqlConnection.ClearAllPools();
             try
             {
-                var response = await Post("api/Webhooks/SaveLeads?FullName=Lost&Email=&PhoneNo=&Ocassion=&MaritalStatus=&City=&LastName=");
+                var response = await Api.Post("api/Webhooks/SaveLeads?FullName=Lost&Email=&PhoneNo=&Ocassion=&MaritalStatus=&City=&LastName=");
                 Assert.Equal(HttpStatusCode.OK, response.StatusCode);
                 Assert.Equal(0, WebhooksController.SendQuery(new Query { FirstName = "Lost" }));
             }

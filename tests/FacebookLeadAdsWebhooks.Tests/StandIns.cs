@@ -26,7 +26,7 @@ namespace FacebookLeadAdsWebhooks.Tests
             while (!File.Exists(Path.Combine(root.FullName, "stubs", "bin", "Stubs.dll"))) root = root.Parent;
             process = new Process
             {
-                StartInfo = new ProcessStartInfo("dotnet", "\"" + Path.Combine(root.FullName, "stubs", "bin", "Stubs.dll") + "\" 14331")
+                StartInfo = new ProcessStartInfo("dotnet", "\"" + Path.Combine(root.FullName, "stubs", "bin", "Stubs.dll") + "\" 14331 18081")
                 {
                     UseShellExecute = false,
                     RedirectStandardOutput = true,
@@ -51,7 +51,8 @@ namespace FacebookLeadAdsWebhooks.Tests
             return JObject.Parse(line.Substring(line.IndexOf('{')));
         }
 
-        private string WaitFor(Func<string, bool> match)
+        /// <summary>The first line printed that matches; waits up to 20 seconds for it.</summary>
+        public string WaitFor(Func<string, bool> match)
         {
             for (int i = 0; i < 200; i++)
             {

@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web.Http;
 using System;
+using System.Configuration;
 using System.IO;
 using System.Runtime.Remoting.Contexts;
 using System.Security.Policy;
@@ -23,6 +24,9 @@ namespace FacebookLeadAdsWebhooks.Controller
         private const string VERIFY_TOKEN = "123456"; // Custom value you create and match in Facebook App config
 
         private const string LogFile = "webhook_log.txt";
+
+        // The Graph API's base URL (https://graph.facebook.com), from Web.config.
+        private static readonly string GraphApiUrl = ConfigurationManager.AppSettings["GraphApiUrl"];
 
         // Verification endpoint (GET)
         [HttpGet]
@@ -121,7 +125,7 @@ namespace FacebookLeadAdsWebhooks.Controller
                 return InternalServerError(ex);
             }
 
-            string graphUrl = $"https://graph.facebook.com/v17.0/{Uri.EscapeDataString(leadgenId)}?access_token={Uri.EscapeDataString(accessToken)}";
+            string graphUrl = $"{GraphApiUrl}/v17.0/{Uri.EscapeDataString(leadgenId)}?access_token={Uri.EscapeDataString(accessToken)}";
 
             string responseBody;
             try
@@ -192,7 +196,7 @@ namespace FacebookLeadAdsWebhooks.Controller
         // Check if an access token is still valid (Facebook debug endpoint)
         private async Task<bool> IsAccessTokenValid(string accessToken, string appId, string appSecret)
         {
-            string url = $"https://graph.facebook.com/v17.0/debug_token?input_token={Uri.EscapeDataString(accessToken)}&access_token={Uri.EscapeDataString(appId)}|{Uri.EscapeDataString(appSecret)}";
+            string url = $"{GraphApiUrl}/v17.0/debug_token?input_token={Uri.EscapeDataString(accessToken)}&access_token={Uri.EscapeDataString(appId)}|{Uri.EscapeDataString(appSecret)}";
 
             string responseBody;
             try
@@ -229,7 +233,7 @@ namespace FacebookLeadAdsWebhooks.Controller
             }
 
             // If not, request new long-lived token
-            string url = $"https://graph.facebook.com/v23.0/oauth/access_token?grant_type=fb_exchange_token&client_id={Uri.EscapeDataString(appId)}&client_secret={Uri.EscapeDataString(appSecret)}&fb_exchange_token={Uri.EscapeDataString(accessToken)}";
+            string url = $"{GraphApiUrl}/v23.0/oauth/access_token?grant_type=fb_exchange_token&client_id={Uri.EscapeDataString(appId)}&client_secret={Uri.EscapeDataString(appSecret)}&fb_exchange_token={Uri.EscapeDataString(accessToken)}";
 
             string responseBody;
             try

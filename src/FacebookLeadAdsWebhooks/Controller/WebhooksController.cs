@@ -35,7 +35,7 @@ namespace FacebookLeadAdsWebhooks.Controller
                 using (var client = new System.Net.WebClient())
                 {
 
-                    var json = "https://api.telegram.org/bot<BOT_TOKEN>/sendMessage?chat_id=<CHAT_ID>&text=hi";
+                    var json = System.Configuration.ConfigurationManager.AppSettings["TelegramApiUrl"] + "/bot<BOT_TOKEN>/sendMessage?chat_id=<CHAT_ID>&text=hi";
                     var url = client.DownloadString(json);
 
                 }
