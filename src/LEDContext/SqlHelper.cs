@@ -55,7 +55,7 @@ namespace LEDContext
             SqlCommand command = new SqlCommand(commandText, connection) { CommandType = commandType };
             foreach (SqlParameter parameter in parameters)
             {
-                if (parameter.Value == null && parameter.Direction == ParameterDirection.Input)
+                if (parameter.Value == null)
                 {
                     parameter.Value = DBNull.Value;
                 }
