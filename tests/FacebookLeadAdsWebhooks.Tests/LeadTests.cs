@@ -150,15 +150,16 @@ namespace FacebookLeadAdsWebhooks.Tests
         }
 
         [Fact]
-        public async Task WithTheDatabaseDownLeadsStillAnswer()
+        public async Task WithTheDatabaseDownLeadsAreNotAnsweredAsSaved()
         {
             standIns.Stop();
             SqlConnection.ClearAllPools();
             try
             {
                 var response = await Api.Post("api/Webhooks/SaveLeads?FullName=Lost&Email=&PhoneNo=&Ocassion=&MaritalStatus=&City=&LastName=");
-                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-                Assert.Equal(0, WebhooksController.SendQuery(new Query { FirstName = "Lost" }));
+                Assert.Equal(HttpStatusCode.BadGateway, response.StatusCode);
+                response = await Api.Post("api/Webhooks/JustDialLeads", new { name = "Lost" });
+                Assert.Equal(HttpStatusCode.BadGateway, response.StatusCode);
             }
             finally
             {

@@ -208,6 +208,7 @@ namespace FacebookLeadAdsWebhooks.Controller
             {
                 count = 0;
                 objectt.LogWrite("insertion error " + ex.Message);
+                throw;
             }
             return count;
         }
@@ -260,6 +261,7 @@ namespace FacebookLeadAdsWebhooks.Controller
             {
                 count = 0;
                 objectt.LogWrite("insertion error " + ex.Message);
+                throw;
             }
             return count;
         }
@@ -308,6 +310,7 @@ namespace FacebookLeadAdsWebhooks.Controller
             {
                 count = 0;
                 objectt.LogWrite("insertion error " + ex.Message);
+                throw;
             }
             return count;
         }
