@@ -639,6 +639,7 @@ namespace FacebookLeadAdsWebhooks.Controller
                 query.CompanyName = CompanyName;
                 query.Source = Source;
                 query.Destination = City;
+                query.Message = "Form : " + formId + " Requirement: " + Requirements;
                 objectt.LogWrite("ClientId " + query.ClientId);
                 var itm = SendQueryForDemo(query);
                 objectt.LogWrite("Details - " + DateTime.Now.ToString());
