@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
@@ -31,6 +32,10 @@ namespace FacebookLeadAdsWebhooks.Tests
             Assert.Equal("+919812345678", (string)lead["fields"]["phone_number"]);
             standIns.WaitFor(line => line.StartsWith("Graph API: exchanged youraccesstoken for "));
             Assert.Contains("Lead ID: 1207459915", File.ReadAllText("webhook_log.txt"));
+
+            // Notifications that arrive together all log and answer.
+            var together = await Task.WhenAll(Enumerable.Range(0, 30).Select(i => Task.Run(() => Api.Post("api/FBWeb/Post", Webhook("1207459915")))));
+            Assert.All(together, r => Assert.Equal(HttpStatusCode.OK, r.StatusCode));
         }
 
         [Fact]

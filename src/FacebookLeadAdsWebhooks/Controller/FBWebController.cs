@@ -12,6 +12,7 @@ using System.Configuration;
 using System.IO;
 using System.Runtime.Remoting.Contexts;
 using System.Security.Policy;
+using System.Threading;
 using FacebookLeadAdsWebhooks.Controllers;
 namespace FacebookLeadAdsWebhooks.Controller
 {
@@ -24,6 +25,7 @@ namespace FacebookLeadAdsWebhooks.Controller
         private const string VERIFY_TOKEN = "123456"; // Custom value you create and match in Facebook App config
 
         private const string LogFile = "webhook_log.txt";
+        private static readonly SemaphoreSlim LogFileLock = new SemaphoreSlim(1, 1);
 
         // The Graph API's base URL (https://graph.facebook.com), from Web.config.
         private static readonly string GraphApiUrl = ConfigurationManager.AppSettings["GraphApiUrl"];
@@ -268,10 +270,18 @@ namespace FacebookLeadAdsWebhooks.Controller
         // Asynchronous file logger
         private async Task LogAsync(string message)
         {
-            using (StreamWriter log = File.AppendText(LogFile))
+            await LogFileLock.WaitAsync();
+            try
             {
-                await log.WriteLineAsync($"------ {DateTime.Now:yyyy-MM-dd HH:mm:ss} ------");
-                await log.WriteLineAsync(message);
+                using (StreamWriter log = File.AppendText(LogFile))
+                {
+                    await log.WriteLineAsync($"------ {DateTime.Now:yyyy-MM-dd HH:mm:ss} ------");
+                    await log.WriteLineAsync(message);
+                }
+            }
+            finally
+            {
+                LogFileLock.Release();
             }
         }
     }
