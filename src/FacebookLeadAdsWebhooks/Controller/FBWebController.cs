@@ -12,6 +12,7 @@ using System.Configuration;
 using System.IO;
 using System.Runtime.Remoting.Contexts;
 using System.Security.Policy;
+using System.Security.Cryptography;
 using System.Threading;
 using FacebookLeadAdsWebhooks.Controllers;
 namespace FacebookLeadAdsWebhooks.Controller
@@ -104,6 +105,17 @@ namespace FacebookLeadAdsWebhooks.Controller
             string appId = "yourappid";
             string appSecret = "yourappsecret";
             string accessToken = "youraccesstoken";
+
+            // Facebook signs each notification: X-Hub-Signature-256 is "sha256=" and the HMAC-SHA256 of the body, keyed with the app secret
+            string signature = Request.Headers.TryGetValues("X-Hub-Signature-256", out var signatures) ? signatures.FirstOrDefault() : null;
+            using (var hmac = new HMACSHA256(Encoding.UTF8.GetBytes(appSecret)))
+            {
+                string expected = "sha256=" + BitConverter.ToString(hmac.ComputeHash(await Request.Content.ReadAsByteArrayAsync())).Replace("-", "").ToLowerInvariant();
+                if (signature != expected)
+                {
+                    return StatusCode(HttpStatusCode.Forbidden);
+                }
+            }
 
             // Check/fetch access token (use stored if valid, else refresh)
             if (string.IsNullOrWhiteSpace(accessToken))
