@@ -35,8 +35,8 @@ namespace FacebookLeadAdsWebhooks.Controller
                 using (var client = new System.Net.WebClient())
                 {
 
-                    var json = System.Configuration.ConfigurationManager.AppSettings["TelegramApiUrl"] + "/bot<BOT_TOKEN>/sendMessage?chat_id=<CHAT_ID>&text=hi";
-                    var url = client.DownloadString(json);
+                    var url = System.Configuration.ConfigurationManager.AppSettings["TelegramApiUrl"] + "/bot<BOT_TOKEN>/sendMessage?chat_id=<CHAT_ID>&text=hi";
+                    client.DownloadString(url);
 
                 }
             }
