@@ -268,7 +268,7 @@ namespace FacebookLeadAdsWebhooks.Controller
         public static int SendQueryForDemo(Query query)
         {
             objectt.LogWrite("Send Query");
-            SqlParameter SqlParameter_Type = new SqlParameter("@PackageId", query.PackageId);
+            SqlParameter SqlParameter_PackageId = new SqlParameter("@PackageId", query.PackageId);
             SqlParameter SqlParameter_FirstName = new SqlParameter("@FirstName", query.FirstName);
             SqlParameter SqlParameter_SurName = new SqlParameter("@SurName", query.LastName);
             SqlParameter SqlParameter_Phone = new SqlParameter("@Phone", query.Phone);
@@ -299,7 +299,7 @@ namespace FacebookLeadAdsWebhooks.Controller
                 objectt.LogWrite("Send Query try method");
 
                 count = SqlHelper.ExecuteNonQuery(SqlHelper.GetConnection2(), CommandType.StoredProcedure, "USP_C_Query_Create_DemoFacebook",
-                new SqlParameter[] { SqlParameter_Type, SqlParameter_FirstName, SqlParameter_CompanyName, SqlParameter_SurName, SqlParameter_Phone, SqlParameter_Email,
+                new SqlParameter[] { SqlParameter_PackageId, SqlParameter_FirstName, SqlParameter_CompanyName, SqlParameter_SurName, SqlParameter_Phone, SqlParameter_Email,
         SqlParameter_Adults, SqlParameter_NumberOfChildrens, SqlParameter_AgeOfChildren, SqlParameter_Infant, SqlParameter_NoOfChildrenTwelveAbove, SqlParameter_Duration,
         SqlParameter_DepatureDate, SqlParameter_ArrivalDate, SqlParameter_Destination, SqlParameter_DepartureAirport, SqlParameter_Message, SqlParameter_Url,
         SqlParameter_QueryType, SqlParameter_CreatedBy, SqlParameter_ExpectedBudget, SqlParameter_ClientId, SqlParameter_Id, SqlParameter_Source });
