@@ -168,7 +168,6 @@ namespace FacebookLeadAdsWebhooks.Controller
             var finalData = new Dictionary<string, object>();
             if (graphData.GetValue("id", StringComparison.OrdinalIgnoreCase) is JToken leadIdToken)
             {
-                string lead_id = leadIdToken.ToString();
                 finalData["lead_id"] = leadIdToken.ToString();
                 finalData["created_time"] = graphData["created_time"]?.ToString() ?? "N/A";
 
