@@ -68,12 +68,12 @@ namespace DataContext
                 Direction = ParameterDirection.Output
             };
 
-            int bugtId = 0;
+            int count = 0;
             // The integer result of ExecuteNonQuery is returned unchanged. The output parameter
             // values are not read here.
-            bugtId = LEDContext.SqlHelper.ExecuteNonQuery(LEDContext.SqlHelper.GetConnection(), CommandType.StoredProcedure, "EmailSchedules_Create", new[] { objPrm1, objPrm2, objPrm3, objPrm4, objPrm5, objPrm6, objPrm7, objPrm8, objPrm9, objPrm10, objPrm11, objPrm12, objPrm13, objPrm14, objPrm15, objPrm16 });
+            count = LEDContext.SqlHelper.ExecuteNonQuery(LEDContext.SqlHelper.GetConnection(), CommandType.StoredProcedure, "EmailSchedules_Create", new[] { objPrm1, objPrm2, objPrm3, objPrm4, objPrm5, objPrm6, objPrm7, objPrm8, objPrm9, objPrm10, objPrm11, objPrm12, objPrm13, objPrm14, objPrm15, objPrm16 });
 
-            return bugtId;
+            return count;
         }
 
     }
